@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// Session state shared by every scene. Profile is the local player and OpponentProfile the current
+/// opponent.
+/// </summary>
+public static class GameServer
+{
+    //* Static Properties
+    public static string TitleID = "YOUR_PLAYFAB_TITLE_ID";
+    public static string MyPlayfabID;
+    public static string PlayerName;
+    public static string PlayerPassword;
+    public static PlayerProfile Profile = new PlayerProfile();
+    public static PlayerProfile OpponentProfile = new PlayerProfile();
+    public static Dictionary<string, string> InboxItemsList = new Dictionary<string, string>();
+
+    //* Save User data to playfab server.
+    public static void SetUserData()
+    {
+        // Public permission lets other players read these fields. Every value is stored as a
+        // string.
+        PlayFab.ClientModels.UpdateUserDataRequest upDateRequest = new PlayFab.ClientModels.UpdateUserDataRequest
+        {
+            Data = new Dictionary<string, string>
+            {
+                {"Name", Profile.Name},
+                {"Win", Profile.Win.ToString()},
+                {"Lose", Profile.Lose.ToString()},
+                {"Country", Profile.Country}
+            },
+            Permission = PlayFab.ClientModels.UserDataPermission.Public
+        };
+        // Success and error results are both ignored, so a failed save is neither retried nor
+        // reported.
+        PlayFab.PlayFabClientAPI.UpdateUserData(upDateRequest, (result) => { }, (error) => { });
+    }
+}
