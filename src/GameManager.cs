@@ -7,6 +7,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
+public enum GameState { Playing, NotPlaying }
+
 public class GameManager : MonoBehaviourPunCallbacks
 {
     [Header("Main Game Properties")]

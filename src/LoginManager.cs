@@ -4,6 +4,8 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
+public enum ConfirmPopupCase { DisconnectConfirm, QuitGame }
+
 public class LoginManager : MonoBehaviour
 {
     public static LoginManager instance;

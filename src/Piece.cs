@@ -1,5 +1,9 @@
 using UnityEngine;
 
+public enum PieceType { Red, Blue }
+public enum PieceState { Alive, Dead }
+public enum MovingState { Fixed, Moving }
+
 public class Piece : MonoBehaviour
 {
     public delegate void PieceEvent(PieceType p);
@@ -19,7 +23,7 @@ public class Piece : MonoBehaviour
     public void Initialize()
     {
         MState = MovingState.Fixed;
-        State = PieceState.Live;
+        State = PieceState.Alive;
 
         Position = InitPosition;
         transform.position = InitPosition3;

@@ -99,6 +99,7 @@ public class PieceManager : MonoBehaviourPunCallbacks
                     // Clearing the cell right away means a captured piece no longer counts as a
                     // neighbour for pieces checked after it in this pass.
                     updatedBoard[(int)piece.Position.x, (int)piece.Position.y] = 0;
+                    piece.State = PieceState.Dead;
                     piece.DeletePiece();
                 }
             }           
@@ -177,13 +178,13 @@ public class PieceManager : MonoBehaviourPunCallbacks
             if (clickedObject != null)
             {
                 // Make sure that we can't do any moves when we are moving
-                if (CurrentlyPickedPiece == null || (CurrentlyPickedPiece != null && CurrentlyPickedPiece.MState == PieceMovingState.None))
+                if (CurrentlyPickedPiece == null || (CurrentlyPickedPiece != null && CurrentlyPickedPiece.MState == MovingState.Fixed))
                 {
                     // Check status of the clicked object
                     if (clickedObject.tag == "Red Piece" || clickedObject.tag == "Blue Piece")
                     {
                         Piece piece = clickedObject.transform.parent.GetComponent<Piece>();
-                        if (piece.Type == GameManager.instance.PlayerID && piece.MState == PieceMovingState.None)
+                        if (piece.Type == GameManager.instance.PlayerID && piece.MState == MovingState.Fixed)
                         {
                             int x = (int)piece.Position.x, y = (int)piece.Position.y;
                             // Preview slots 0 to 3 are right, left, up and down in grid terms (+x,
@@ -262,7 +263,7 @@ public class PieceManager : MonoBehaviourPunCallbacks
         {
             // Waits until no local piece is mid-move, checking every 0.2 seconds, so a remote move
             // is not applied while the local animation is still running.
-            bWait = CurrentlyPickedPiece == null? false: (CurrentlyPickedPiece.MState == PieceMovingState.None? false:true);
+            bWait = CurrentlyPickedPiece == null? false: (CurrentlyPickedPiece.MState == MovingState.Fixed? false:true);
             yield return new WaitForSeconds(0.2f);
         }
 
@@ -297,9 +298,6 @@ public class PieceManager : MonoBehaviourPunCallbacks
         CurrentlyPickedPiece = GamePieces[index];
 
         GameManager.instance.OnMovePiece((int)pieceType);
-        // The receiver runs the capture pass here itself; the sender's board is updated through
-        // Piece.OnMove.
-        UpdatePieceBoard(pieceType);
-
+        // The capture pass runs through Piece.OnMove when the move ends, here as on the sender.
     }
 }

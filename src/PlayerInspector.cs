@@ -21,7 +21,7 @@ public class PlayerInspector : MonoBehaviour
         if (MoveCount == 0)
         {
             // Switch To Other Player
-            GameManager.instance.SwitchPlayer((PlayerID == PieceType.WhitePiece ? PieceType.BlackPiece : PieceType.WhitePiece));
+            GameManager.instance.SwitchPlayer((PlayerID == PieceType.Red ? PieceType.Blue : PieceType.Red));
         }
     }
 

@@ -10,6 +10,8 @@ using TMPro;
 using PlayFab.AdminModels;
 using ExitGames.Client.Photon.Chat;
 
+public enum SearchOption { SearchByName, SearchByCountry }
+
 public class PlayfabLogin : MonoBehaviour
 {
     [Header("Login")]
