@@ -1,9 +1,12 @@
 using System;
+using System.Collections.Generic;
+using ExitGames.Client.Photon.Chat;
 using System.IO;
 using Stubs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +20,12 @@ public abstract class GameTest : IDisposable
     {
         Environment.SetEnvironmentVariable("STUB_SERVER_DIR", Path.Combine(Dir, "server"));
         Directory.SetCurrentDirectory(Dir);
+        Restart();
+    }
+
+    //* A later start of the game on this machine.
+    protected static void Restart()
+    {
         Server.Reset();
         GameServer.Profile = new PlayerProfile();
         GameServer.InboxItemsList.Clear();
@@ -47,14 +56,49 @@ public abstract class GameTest : IDisposable
     {
         Runner.Run("click Canvas/Login/OpenSignUp", "type Canvas/SignUp/SignupPlayerName " + name,
             "type Canvas/SignUp/SignupNewPassword " + password, "type Canvas/SignUp/SignupConfirmPassword " + password,
-            "type Canvas/SignUp/SignupEmail " + (email ?? name + "@mail.com"), "select Canvas/SignUp/SignupCountry " + country,
-            "click Canvas/SignUp/Terms", "click Canvas/SignUp/Privacy", "click Canvas/SignUp/SignUpButton", "wait 2");
+            "type Canvas/SignUp/SignupEmail " + (email ?? name + "@mail.com"), "select Canvas/SignUp/SignupCountry " + country);
+        foreach (var toggle in new[] { "Canvas/SignUp/Terms", "Canvas/SignUp/Privacy" })
+            if (!Find(toggle).GetComponent<Toggle>().isOn)
+                Runner.Run("click " + toggle);
+        Runner.Run("click Canvas/SignUp/SignUpButton", "wait 1");
     }
 
     protected static void LogIn(string name, string password = "secret1")
     {
-        Runner.Run("type Canvas/Login/LoginPlayerName " + name, "type Canvas/Login/LoginPassword " + password,
-            "click Canvas/Login/LoginButton", "wait 2");
+        Runner.Run("wait 1", "type Canvas/Login/LoginPlayerName " + name, "type Canvas/Login/LoginPassword " + password,
+            "click Canvas/Login/LoginButton", "wait 1");
+    }
+
+    protected static string Id(string name)
+    {
+        return Server.Use(s => s.Accounts.Find(a => a.Name == name).Id);
+    }
+
+    //* Another player's chat client coming online, as their game's would.
+    protected static ChatClient Online(string name, Listener listener = null)
+    {
+        var client = new ChatClient(listener ?? new Listener());
+        client.Connect("chat", "1.0", new AuthenticationValues(Id(name)));
+        client.SetOnlineStatus(ChatUserStatus.Online);
+        return client;
+    }
+
+    protected class Listener : IChatClientListener
+    {
+        public List<string> Messages = new List<string>();
+
+        public void OnConnected()
+        {
+        }
+
+        public void OnPrivateMessage(string sender, object message, string channelName)
+        {
+            Messages.Add(message.ToString());
+        }
+
+        public void OnStatusUpdate(string user, int status, bool gotMessage, object message)
+        {
+        }
     }
 
     protected static GameManager LoadGame()
