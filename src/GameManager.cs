@@ -240,6 +240,13 @@ public class GameManager : MonoBehaviourPunCallbacks
     [PunRPC]
     void AcceptRepeatGameRPC(bool rs)
     {
+        // The requester's own popup closes too.
+        foreach (GamePopup popup in new[] { WinPopup, LosePopup })
+        {
+            if (popup.gameObject.activeSelf)
+                popup.GetComponentInChildren<Animator>().Play("Close");
+        }
+
         if (rs)
         {
             Initialize();

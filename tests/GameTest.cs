@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Generic;
-using ExitGames.Client.Photon.Chat;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using ExitGames.Client.Photon.Chat;
+using PlayFab;
+using PlayFab.ClientModels;
 using Stubs;
 using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -49,29 +52,34 @@ public abstract class GameTest : IDisposable
 
     protected static string Text(string path)
     {
-        return Find(path).GetComponent<TextMeshProUGUI>().text;
+        return Find(path)?.GetComponent<TextMeshProUGUI>().text;
     }
 
-    protected static void SignUp(string name, string country, string password = "secret1", string email = null)
+    //* A member signed up as the game does it, through the account server.
+    protected static void Register(string name, string country)
     {
-        Runner.Run("click Canvas/Login/OpenSignUp", "type Canvas/SignUp/SignupPlayerName " + name,
-            "type Canvas/SignUp/SignupNewPassword " + password, "type Canvas/SignUp/SignupConfirmPassword " + password,
-            "type Canvas/SignUp/SignupEmail " + (email ?? name + "@mail.com"), "select Canvas/SignUp/SignupCountry " + country);
-        foreach (var toggle in new[] { "Canvas/SignUp/Terms", "Canvas/SignUp/Privacy" })
-            if (!Find(toggle).GetComponent<Toggle>().isOn)
-                Runner.Run("click " + toggle);
-        Runner.Run("click Canvas/SignUp/SignUpButton", "wait 1");
+        PlayFabClientAPI.RegisterPlayFabUser(new RegisterPlayFabUserRequest { Username = name, Email = name + "@mail.com", Password = "secret1" }, r => { }, e => { });
+        PlayFabClientAPI.UpdateUserData(new UpdateUserDataRequest { Data = new Dictionary<string, string> { { "Name", name }, { "Win", "0" }, { "Lose", "0" }, { "Country", country } } }, r => { }, e => { });
+    }
+
+    protected static string[] LogInCommands(string name, string password = "secret1")
+    {
+        return new[] { "wait 1", "type Canvas/Login/LoginPlayerName " + name, "type Canvas/Login/LoginPassword " + password, "click Canvas/Login/LoginButton", "wait 1" };
     }
 
     protected static void LogIn(string name, string password = "secret1")
     {
-        Runner.Run("wait 1", "type Canvas/Login/LoginPlayerName " + name, "type Canvas/Login/LoginPassword " + password,
-            "click Canvas/Login/LoginButton", "wait 1");
+        Runner.Run(LogInCommands(name, password));
     }
 
     protected static string Id(string name)
     {
         return Server.Use(s => s.Accounts.Find(a => a.Name == name).Id);
+    }
+
+    protected static string Data(string name, string key)
+    {
+        return Server.Use(s => s.Accounts.Find(a => a.Name == name).Data[key]);
     }
 
     //* Another player's chat client coming online, as their game's would.
@@ -106,5 +114,104 @@ public abstract class GameTest : IDisposable
         SceneManager.LoadSceneAsync("Game", LoadSceneMode.Additive);
         Runner.Run("wait 0.1");
         return GameManager.instance;
+    }
+
+    //* Restarts the game, sets pieces on squares, then lets move run and end.
+    protected static void Play(Action move, params (Piece piece, int x, int y)[] places)
+    {
+        GameManager.instance.Initialize();
+        foreach (var (piece, x, y) in places)
+        {
+            piece.Position = new Vector2(x, y);
+            piece.transform.position = new Vector3(x, 0, y);
+        }
+        move();
+        Runner.Run("wait 1.2");
+    }
+
+    //* Runs this game's frames in real time until the condition holds.
+    protected static void Until(Func<bool> condition)
+    {
+        for (var start = DateTime.Now; !condition(); Thread.Sleep(30))
+        {
+            Assert.True(DateTime.Now - start < TimeSpan.FromSeconds(30), "timed out");
+            Runner.Frame();
+        }
+    }
+
+    protected static void Pause(double seconds)
+    {
+        var end = DateTime.Now.AddSeconds(seconds);
+        Until(() => DateTime.Now > end);
+    }
+
+    //* The other player: a second example process on the same server folder, typed to.
+    protected class Peer : IDisposable
+    {
+        readonly Process process;
+        string screen = "";
+
+        public Peer(params string[] commands)
+        {
+            var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"))
+            {
+                WorkingDirectory = Directory.CreateTempSubdirectory("peer").FullName,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            process = Process.Start(info);
+            process.OutputDataReceived += (s, e) =>
+            {
+                lock (this)
+                    screen += e.Data + "\n";
+            };
+            process.BeginOutputReadLine();
+            Type(commands);
+        }
+
+        public void Type(params string[] commands)
+        {
+            foreach (var c in commands)
+                process.StandardInput.WriteLine(c);
+            process.StandardInput.Flush();
+        }
+
+        //* The other's text screen, shown anew while this game runs.
+        public string Screen()
+        {
+            lock (this)
+                screen = "";
+            Type("show");
+            Pause(0.3);
+            lock (this)
+                return screen;
+        }
+
+        //* Runs this game until the other's screen has the line.
+        public void Sees(string line)
+        {
+            Until(() => Screen().Contains(line));
+        }
+
+        //* Runs this game until the screens shown so far have the line.
+        public void Saw(string line)
+        {
+            Until(() =>
+            {
+                lock (this)
+                    return screen.Contains(line);
+            });
+        }
+
+        public void Lacks(string line)
+        {
+            Until(() => !Screen().Contains(line));
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.Close();
+            process.WaitForExit(10000);
+        }
     }
 }

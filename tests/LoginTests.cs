@@ -43,7 +43,9 @@ public class LoginTests : GameTest
     [Fact]
     public void SignUpStoresTheProfileAndGoesBackToLogin()
     {
-        SignUp("alice", "DE");
+        Runner.Run("click Canvas/Login/OpenSignUp", "type Canvas/SignUp/SignupPlayerName alice", "type Canvas/SignUp/SignupNewPassword secret1",
+            "type Canvas/SignUp/SignupConfirmPassword secret1", "type Canvas/SignUp/SignupEmail alice@mail.com", "select Canvas/SignUp/SignupCountry DE",
+            "click Canvas/SignUp/Terms", "click Canvas/SignUp/Privacy", "click Canvas/SignUp/SignUpButton", "wait 1");
 
         Assert.Equal("Created your account successfully.", Text("Canvas/WaitingPopup/WaitingContent"));
         Assert.Equal("alice", Find("Canvas/Login/LoginPlayerName").GetComponent<InputField>().text);
@@ -55,7 +57,7 @@ public class LoginTests : GameTest
     [Fact]
     public void SignUpNeedsBothTogglesAndShowsWhatIsWrong()
     {
-        PlayFabClientAPI.RegisterPlayFabUser(new PlayFab.ClientModels.RegisterPlayFabUserRequest { Username = "alice", Email = "alice@mail.com", Password = "secret1" }, r => { }, e => { });
+        Register("alice", "DE");
         Runner.Run("click Canvas/Login/OpenSignUp", "click Canvas/SignUp/Terms");
         Assert.False(LoginManager.instance.SignUpButton.Interactable);
         Runner.Run("click Canvas/SignUp/Privacy");
@@ -90,9 +92,9 @@ public class LoginTests : GameTest
     [Fact]
     public void LogInFillsTheLobbyAndTheNextStartRemembersThePlayer()
     {
-        SignUp("alice", "DE");
-        SignUp("bob", "KR");
-        SignUp("carol", "KR");
+        Register("alice", "DE");
+        Register("bob", "KR");
+        Register("carol", "KR");
         Online("bob");
         LogIn("alice", "wrong1");
         Assert.Equal("Login Failed", Text("Canvas/WaitingPopup/WaitingContent"));
@@ -116,7 +118,7 @@ public class LoginTests : GameTest
     [Fact]
     public void ForgotPasswordSendsMailOnlyToAKnownAddress()
     {
-        SignUp("alice", "DE");
+        Register("alice", "DE");
         Runner.Run("type Canvas/Login/RecoveryEmail alice@mail.com", "click Canvas/Login/Recover", "wait 0.2");
         Assert.Equal("Mail Sent", Text("Canvas/WaitingPopup/WaitingContent"));
 
@@ -127,10 +129,10 @@ public class LoginTests : GameTest
     [Fact]
     public void PlayerSearchListsTheMatchingPlayersByNameOrCountry()
     {
-        SignUp("alice", "DE");
-        SignUp("bob", "KR");
-        SignUp("carol", "KR");
-        SignUp("dave", "FR");
+        Register("alice", "DE");
+        Register("bob", "KR");
+        Register("carol", "KR");
+        Register("dave", "FR");
         Online("bob");
         LogIn("alice");
 
@@ -156,8 +158,8 @@ public class LoginTests : GameTest
     [Fact]
     public void RefreshReloadsMyProfileAndLogoutAsksFirst()
     {
-        SignUp("alice", "DE");
-        SignUp("bob", "KR");
+        Register("alice", "DE");
+        Register("bob", "KR");
         LogIn("alice");
         Server.Use(s => s.Accounts.Find(a => a.Name == "alice").Data["Win"] = "4");
         Runner.Run("click Lobby/Refresh", "wait 0.1");

@@ -43,19 +43,6 @@ public class BoardTests : GameTest
         return board.GamePieces[7 + i];
     }
 
-    //* Restarts the game, sets pieces on squares, then lets move run and end.
-    void Play(Action move, params (Piece piece, int x, int y)[] places)
-    {
-        game.Initialize();
-        foreach (var (piece, x, y) in places)
-        {
-            piece.Position = new Vector2(x, y);
-            piece.transform.position = new Vector3(x, 0, y);
-        }
-        move();
-        Runner.Run("wait 1.2");
-    }
-
     [Fact]
     public void PickingAPieceShowsPreviewsOnlyOnEmptySquaresInsideTheBoard()
     {
