@@ -6,121 +6,120 @@ using System.Linq;
 using Stubs;
 using UnityEngine;
 
-namespace ExitGames.Client.Photon.Chat
+namespace ExitGames.Client.Photon.Chat;
+
+public static class ChatUserStatus
 {
-    public static class ChatUserStatus
+    public const int Offline = 0, Online = 2;
+}
+
+public class AuthenticationValues
+{
+    public string UserId;
+
+    public AuthenticationValues(string userId)
     {
-        public const int Offline = 0, Online = 2;
+        UserId = userId;
+    }
+}
+
+public interface IChatClientListener
+{
+    void OnConnected();
+    void OnPrivateMessage(string sender, object message, string channelName);
+    void OnStatusUpdate(string user, int status, bool gotMessage, object message);
+}
+
+public class ChatClient
+{
+    IChatClientListener listener;
+    string user;
+    List<(int, Action)> pending = new List<(int, Action)>();
+
+    public ChatClient(IChatClientListener listener)
+    {
+        this.listener = listener;
     }
 
-    public class AuthenticationValues
+    void Later(Action call)
     {
-        public string UserId;
+        pending.Add((Time.frameCount, call));
+    }
 
-        public AuthenticationValues(string userId)
+    public bool Connect(string appId, string appVersion, AuthenticationValues authValues)
+    {
+        user = authValues.UserId;
+        Server.Use(s => s.ChatUsers[user] = new ChatUser { Connected = true, Status = ChatUserStatus.Online });
+        Later(() => listener.OnConnected());
+        return true;
+    }
+
+    //* Delivers what has arrived since the last call.
+    public void Service()
+    {
+        if (user == null)
+            return;
+        foreach (var m in Server.Use(s => s.Take(user)))
         {
-            UserId = userId;
+            if (m.Kind == "status")
+                Later(() => listener.OnStatusUpdate(m.From, m.Value, false, null));
+            else
+                Later(() => listener.OnPrivateMessage(m.From, m.Text, m.From + ":" + user));
+        }
+        foreach (var p in pending.Where(p => p.Item1 < Time.frameCount).ToList())
+        {
+            pending.Remove(p);
+            p.Item2();
         }
     }
 
-    public interface IChatClientListener
+    public void Disconnect()
     {
-        void OnConnected();
-        void OnPrivateMessage(string sender, object message, string channelName);
-        void OnStatusUpdate(string user, int status, bool gotMessage, object message);
+        if (user == null)
+            return;
+        SetOnlineStatus(ChatUserStatus.Offline);
+        Server.Use(s =>
+        {
+            s.Take(user);
+            return s.ChatUsers[user].Connected = false;
+        });
+        user = null;
+        pending.Clear();
     }
 
-    public class ChatClient
+    public bool SendPrivateMessage(string target, object message)
     {
-        IChatClientListener listener;
-        string user;
-        List<(int, Action)> pending = new List<(int, Action)>();
-
-        public ChatClient(IChatClientListener listener)
+        return Server.Use(s =>
         {
-            this.listener = listener;
-        }
-
-        void Later(Action call)
-        {
-            pending.Add((Time.frameCount, call));
-        }
-
-        public bool Connect(string appId, string appVersion, AuthenticationValues authValues)
-        {
-            user = authValues.UserId;
-            Server.Use(s => s.ChatUsers[user] = new ChatUser { Connected = true, Status = ChatUserStatus.Online });
-            Later(() => listener.OnConnected());
+            if (!s.ChatUsers.TryGetValue(target, out var u) || !u.Connected)
+                return false;
+            s.Inbox.Add(new Message { To = target, From = user, Kind = "message", Text = message.ToString() });
             return true;
-        }
+        });
+    }
 
-        //* Delivers what has arrived since the last call.
-        public void Service()
+    //* Answered with those friends now online.
+    public bool AddFriends(string[] friends)
+    {
+        var online = Server.Use(s =>
         {
-            if (user == null)
-                return;
-            foreach (var m in Server.Use(s => s.Take(user)))
-            {
-                if (m.Kind == "status")
-                    Later(() => listener.OnStatusUpdate(m.From, m.Value, false, null));
-                else
-                    Later(() => listener.OnPrivateMessage(m.From, m.Text, m.From + ":" + user));
-            }
-            foreach (var p in pending.Where(p => p.Item1 < Time.frameCount).ToList())
-            {
-                pending.Remove(p);
-                p.Item2();
-            }
-        }
+            s.ChatUsers[user].Friends.AddRange(friends);
+            return friends.Where(f => s.ChatUsers.TryGetValue(f, out var u) && u.Connected && u.Status != ChatUserStatus.Offline).ToList();
+        });
+        foreach (var f in online)
+            Later(() => listener.OnStatusUpdate(f, ChatUserStatus.Online, false, null));
+        return true;
+    }
 
-        public void Disconnect()
+    //* Told to every connected user who has this one as a friend.
+    public bool SetOnlineStatus(int status)
+    {
+        return Server.Use(s =>
         {
-            if (user == null)
-                return;
-            SetOnlineStatus(ChatUserStatus.Offline);
-            Server.Use(s =>
-            {
-                s.Take(user);
-                return s.ChatUsers[user].Connected = false;
-            });
-            user = null;
-            pending.Clear();
-        }
-
-        public bool SendPrivateMessage(string target, object message)
-        {
-            return Server.Use(s =>
-            {
-                if (!s.ChatUsers.TryGetValue(target, out var u) || !u.Connected)
-                    return false;
-                s.Inbox.Add(new Message { To = target, From = user, Kind = "message", Text = message.ToString() });
-                return true;
-            });
-        }
-
-        //* Answered with those friends now online.
-        public bool AddFriends(string[] friends)
-        {
-            var online = Server.Use(s =>
-            {
-                s.ChatUsers[user].Friends.AddRange(friends);
-                return friends.Where(f => s.ChatUsers.TryGetValue(f, out var u) && u.Connected && u.Status != ChatUserStatus.Offline).ToList();
-            });
-            foreach (var f in online)
-                Later(() => listener.OnStatusUpdate(f, ChatUserStatus.Online, false, null));
+            s.ChatUsers[user].Status = status;
+            foreach (var u in s.ChatUsers.Where(u => u.Key != user && u.Value.Connected && u.Value.Friends.Contains(user)))
+                s.Inbox.Add(new Message { To = u.Key, From = user, Kind = "status", Value = status });
             return true;
-        }
-
-        //* Told to every connected user who has this one as a friend.
-        public bool SetOnlineStatus(int status)
-        {
-            return Server.Use(s =>
-            {
-                s.ChatUsers[user].Status = status;
-                foreach (var u in s.ChatUsers.Where(u => u.Key != user && u.Value.Connected && u.Value.Friends.Contains(user)))
-                    s.Inbox.Add(new Message { To = u.Key, From = user, Kind = "status", Value = status });
-                return true;
-            });
-        }
+        });
     }
 }

@@ -42,13 +42,11 @@ namespace Photon.Realtime
 
         public bool IsOpen
         {
-            get { return Server.Use(s => s.Rooms.Find(r => r.Name == Name).IsOpen); }
             set { Server.Use(s => s.Rooms.Find(r => r.Name == Name).IsOpen = value); }
         }
 
         public bool IsVisible
         {
-            get { return Server.Use(s => s.Rooms.Find(r => r.Name == Name).IsVisible); }
             set { Server.Use(s => s.Rooms.Find(r => r.Name == Name).IsVisible = value); }
         }
     }
@@ -74,10 +72,7 @@ namespace Photon.Pun
 
     public class MonoBehaviourPunCallbacks : MonoBehaviour
     {
-        public PhotonView photonView
-        {
-            get { return GetComponent<PhotonView>(); }
-        }
+        public PhotonView photonView { get { return GetComponent<PhotonView>(); } }
 
         public virtual void OnEnable()
         {
@@ -120,10 +115,7 @@ namespace Photon.Pun
         internal static List<MonoBehaviourPunCallbacks> Targets = new List<MonoBehaviourPunCallbacks>();
         static string room;
 
-        static string Me
-        {
-            get { return "#" + LocalPlayer.ActorNumber; }
-        }
+        static string Me { get { return "#" + LocalPlayer.ActorNumber; } }
 
         static void Callback(Action<MonoBehaviourPunCallbacks> call)
         {
@@ -142,15 +134,9 @@ namespace Photon.Pun
             Targets.Clear();
         }
 
-        public static bool InRoom
-        {
-            get { return room != null; }
-        }
+        public static bool InRoom { get { return room != null; } }
 
-        public static Room CurrentRoom
-        {
-            get { return InRoom ? new Room { Name = room } : null; }
-        }
+        public static Room CurrentRoom { get { return InRoom ? new Room { Name = room } : null; } }
 
         //* The master is the earliest player still in the room.
         public static bool IsMasterClient
