@@ -105,39 +105,36 @@ namespace UnityEngine.UI
         public UnityEvent onClick;
     }
 
-    public class Toggle : MonoBehaviour
+    //* A control whose value change is told to its listeners.
+    public class ValueControl<T> : MonoBehaviour
     {
-        bool value;
-        public UnityEvent<bool> onValueChanged;
+        protected T current;
+        public UnityEvent<T> onValueChanged;
 
-        public bool isOn
+        protected void Change(T value)
         {
-            get { return value; }
-            set
-            {
-                if (this.value == value)
-                    return;
-                this.value = value;
-                onValueChanged.Invoke(value);
-            }
+            if (Equals(current, value))
+                return;
+            current = value;
+            onValueChanged.Invoke(value);
         }
     }
 
-    public class InputField : MonoBehaviour
+    public class Toggle : ValueControl<bool>
     {
-        string value = "";
-        public UnityEvent<string> onValueChanged;
+        public bool isOn
+        {
+            get { return current; }
+            set { Change(value); }
+        }
+    }
 
+    public class InputField : ValueControl<string>
+    {
         public string text
         {
-            get { return value; }
-            set
-            {
-                if (this.value == value)
-                    return;
-                this.value = value;
-                onValueChanged.Invoke(value);
-            }
+            get { return current ?? ""; }
+            set { Change(value); }
         }
     }
 

@@ -211,7 +211,9 @@ public abstract class GameTest : IDisposable
         public void Dispose()
         {
             process.StandardInput.Close();
-            process.WaitForExit(10000);
+            if (!process.WaitForExit(10000))
+                process.Kill();
+            Directory.Delete(process.StartInfo.WorkingDirectory, true);
         }
     }
 }

@@ -99,6 +99,10 @@ public class BoardTests : GameTest
         // The mover's own piece, three of the other side around it.
         Play(() => Red(1).MoveDown(), (Red(0), 3, 3), (Blue(0), 2, 3), (Blue(1), 4, 3), (Blue(2), 3, 4), (Red(1), 5, 2));
         Assert.Equal(PieceState.Alive, Red(0).State);
+
+        // A move received from the other player counts where it ends, as on the sender's board.
+        Play(() => board.MovePieceRPC(2, "MoveDown", PieceType.Red), (Blue(0), 3, 3), (Red(0), 2, 3), (Red(1), 4, 3), (Red(2), 3, 2));
+        Assert.Equal(PieceState.Alive, Blue(0).State);
     }
 
     [Fact]
