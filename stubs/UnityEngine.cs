@@ -340,9 +340,10 @@ public static class Engine
                 Enable(go, false);
     }
 
-    public static GameObject Prefab(string name, Action<GameObject> build, bool ui = true)
+    //* A UI prefab: kept out of every scene, each copy made by its builder.
+    public static GameObject Prefab(string name, Action<GameObject> build)
     {
-        var go = ui ? new GameObject(name, typeof(RectTransform)) : new GameObject(name);
+        var go = new GameObject(name, typeof(RectTransform));
         objects.Remove(go);
         built.Remove(go);
         go.builder = build;
@@ -501,7 +502,7 @@ public static class Engine
         comp.destroyed = true;
     }
 
-    public static void Unload(string scene)
+    internal static void Unload(string scene)
     {
         foreach (var go in objects.Where(o => o.scene == scene && o.transform.parent == null).ToList())
             Object.Destroy(go);
@@ -515,7 +516,7 @@ public static class Engine
         DestroyAll();
     }
 
-    public static void DestroyAll()
+    internal static void DestroyAll()
     {
         foreach (var go in objects.Where(o => o.transform.parent == null).ToList())
             DestroyNow(go);
