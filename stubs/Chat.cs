@@ -54,22 +54,22 @@ public class ChatClient
         return true;
     }
 
-    //* Delivers what has arrived since the last call.
+    //* Delivers the answers to earlier calls and what has arrived since the last call.
     public void Service()
     {
         if (user == null)
             return;
-        foreach (var m in Server.Use(s => s.Take(user)))
-        {
-            if (m.Kind == "status")
-                Later(() => listener.OnStatusUpdate(m.From, m.Value, false, null));
-            else
-                Later(() => listener.OnPrivateMessage(m.From, m.Text, m.From + ":" + user));
-        }
         foreach (var p in pending.Where(p => p.Item1 < Time.frameCount).ToList())
         {
             pending.Remove(p);
             p.Item2();
+        }
+        foreach (var m in Server.Use(s => s.Take(user)))
+        {
+            if (m.Kind == "status")
+                listener.OnStatusUpdate(m.From, m.Value, false, null);
+            else
+                listener.OnPrivateMessage(m.From, m.Text, m.From + ":" + user);
         }
     }
 

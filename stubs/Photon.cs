@@ -42,12 +42,12 @@ namespace Photon.Realtime
 
         public bool IsOpen
         {
-            set { Server.Use(s => s.Rooms.Find(r => r.Name == Name).IsOpen = value); }
+            set { Server.Use(s => s.Room(Name).IsOpen = value); }
         }
 
         public bool IsVisible
         {
-            set { Server.Use(s => s.Rooms.Find(r => r.Name == Name).IsVisible = value); }
+            set { Server.Use(s => s.Room(Name).IsVisible = value); }
         }
     }
 }
@@ -141,12 +141,12 @@ namespace Photon.Pun
         //* The master is the earliest player still in the room.
         public static bool IsMasterClient
         {
-            get { return InRoom && Server.Use(s => s.Rooms.Find(r => r.Name == room).Actors[0] == LocalPlayer.ActorNumber); }
+            get { return InRoom && Server.Use(s => s.Room(room).Actors[0] == LocalPlayer.ActorNumber); }
         }
 
         public static Player[] PlayerList
         {
-            get { return !InRoom ? new Player[0] : Server.Use(s => s.Rooms.Find(r => r.Name == room).Actors.Select(a => new Player { ActorNumber = a, NickName = s.Clients[a] }).ToArray()); }
+            get { return !InRoom ? new Player[0] : Server.Use(s => s.Room(room).Actors.Select(a => new Player { ActorNumber = a, NickName = s.Clients[a] }).ToArray()); }
         }
 
         public static bool ConnectUsingSettings()
@@ -207,7 +207,7 @@ namespace Photon.Pun
         {
             var refusal = Server.Use(s =>
             {
-                var r = s.Rooms.Find(x => x.Name == roomName);
+                var r = s.Room(roomName);
                 if (r == null || !r.IsOpen || (r.MaxPlayers > 0 && r.Actors.Count >= r.MaxPlayers))
                     return r == null ? "Game does not exist" : r.IsOpen ? "Game full" : "Game closed";
                 foreach (var a in r.Actors)
@@ -241,7 +241,7 @@ namespace Photon.Pun
                 return;
             Server.Use(s =>
             {
-                var r = s.Rooms.Find(x => x.Name == room);
+                var r = s.Room(room);
                 r.Actors.Remove(LocalPlayer.ActorNumber);
                 foreach (var a in r.Actors)
                     s.Inbox.Add(new Message { To = "#" + a, Kind = "left", Value = LocalPlayer.ActorNumber, Text = LocalPlayer.NickName });
@@ -253,7 +253,7 @@ namespace Photon.Pun
         public static void OpCleanRpcBuffer(PhotonView view)
         {
             if (InRoom)
-                Server.Use(s => s.Rooms.Find(r => r.Name == room).Buffer.RemoveAll(b => b.Value == view.ViewID));
+                Server.Use(s => s.Room(room).Buffer.RemoveAll(b => b.Value == view.ViewID));
         }
 
         //* Sends the call to the other players in the room; AllBuffered also runs it here at once
@@ -268,7 +268,7 @@ namespace Photon.Pun
             var args = parameters.Select(p => JsonSerializer.SerializeToElement(p, p.GetType())).ToArray();
             Server.Use(s =>
             {
-                var r = s.Rooms.Find(x => x.Name == room);
+                var r = s.Room(room);
                 foreach (var a in r.Actors.Where(a => a != LocalPlayer.ActorNumber))
                     s.Inbox.Add(new Message { To = "#" + a, Kind = "rpc", Value = view.ViewID, Text = methodName, Args = args });
                 if (target == RpcTarget.AllBuffered)

@@ -54,6 +54,11 @@ public class State
     public Dictionary<string, ChatUser> ChatUsers = new Dictionary<string, ChatUser>();
     public List<Message> Inbox = new List<Message>();
 
+    public RoomState Room(string name)
+    {
+        return Rooms.Find(r => r.Name == name);
+    }
+
     public List<Message> Take(string to)
     {
         var mine = Inbox.Where(m => m.To == to).ToList();
