@@ -39,7 +39,8 @@ public class GameManager : MonoBehaviourPunCallbacks
 
     /// <summary>
     /// Runs at start and again on every accepted rematch. The master client plays Red and everyone
-    /// else Blue. Players[0] always shows the local profile and Players[1] the opponent.
+    /// else Blue. Players[i] is the inspector of piece type i: the local profile goes to
+    /// Players[(int)PlayerID] and the opponent to the other one.
     /// </summary>
     public void Initialize()
     {
@@ -65,12 +66,12 @@ public class GameManager : MonoBehaviourPunCallbacks
         // Red moves first in every game, so the master client starts.
         SwitchPlayer(PieceType.Red);
 
-        Players[0].UpdateCountryFlag(CountryDatabase.GetCountrySprite(GameServer.Profile.Country));
-        Players[0].UpdatePlayerName(GameServer.Profile.Name);
+        Players[(int)PlayerID].UpdateCountryFlag(CountryDatabase.GetCountrySprite(GameServer.Profile.Country));
+        Players[(int)PlayerID].UpdatePlayerName(GameServer.Profile.Name);
         Players[0].UpdateRemainCount(5);
 
-        Players[1].UpdateCountryFlag(CountryDatabase.GetCountrySprite(GameServer.OpponentProfile.Country));
-        Players[1].UpdatePlayerName(GameServer.OpponentProfile.Name);
+        Players[1 - (int)PlayerID].UpdateCountryFlag(CountryDatabase.GetCountrySprite(GameServer.OpponentProfile.Country));
+        Players[1 - (int)PlayerID].UpdatePlayerName(GameServer.OpponentProfile.Name);
         Players[1].UpdateRemainCount(0);
     }
 

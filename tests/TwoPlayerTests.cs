@@ -75,7 +75,8 @@ public class TwoPlayerTests : GameTest
             bob.Sees("GameCanvas/OpponentTurn");
             var screen = bob.Screen();
             Assert.Contains("BlueToRedPath", screen);
-            Assert.Contains("PlayerInspectors/BluePlayer/Flag  sprite DE", screen);
+            Assert.Contains("PlayerInspectors/RedPlayer/Flag  sprite DE\nPlayerInspectors/RedPlayer/Name  \"alice\"", screen);
+            Assert.Contains("PlayerInspectors/BluePlayer/Flag  sprite KR\nPlayerInspectors/BluePlayer/Name  \"bob\"", screen);
             Assert.DoesNotContain("Canvas/Lobby", screen);
         }
     }
