@@ -183,6 +183,8 @@ public static class Runner
             var image = go.GetComponent<Image>();
             var button = go.GetComponent<Button>();
             var toggle = go.GetComponent<Toggle>();
+            var audio = go.GetComponent<AudioSource>();
+            var rect = go.GetComponent<RectTransform>();
             if (text != null)
                 path += "  \"" + text + "\"";
             if (input != null)
@@ -197,6 +199,10 @@ public static class Runner
                 path += button.interactable ? "  button" : "  button (not clickable)";
             if (go.GetComponent<MeshRenderer>() != null)
                 path += "  at " + go.transform.position;
+            if (audio != null && audio.isPlaying)
+                path += "  playing " + audio.clip.name + (AudioListener.volume == 0 ? " (muted)" : "");
+            if (rect != null && !rect.anchoredPosition.Equals(Vector2.zero))
+                path += "  moved " + rect.anchoredPosition;
             screen += path + "\n";
         }
         return screen;

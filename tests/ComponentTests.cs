@@ -28,7 +28,7 @@ public class ComponentTests : GameTest
     {
         LoginManager.instance.LoginSuccess.Invoke();
         Runner.Run("click Lobby/Sound");
-        Assert.Equal(0.0f, AudioListener.volume);
+        Assert.Contains(" (muted)", Runner.Show());
         Assert.NotNull(Find("Lobby/Sound/SoundOff"));
         Assert.Null(Find("Lobby/Sound/SoundOn"));
 
@@ -101,7 +101,7 @@ public class ComponentTests : GameTest
 
         shake.Shake();
         Runner.Run("wait 1");
-        Assert.NotEqual(0.0f, rect.anchoredPosition.x);
+        Assert.Contains("[]  moved (", Runner.Show());
         Assert.Equal("start ", calls);
         Runner.Run("wait 1.2");
         Assert.Equal(Vector2.zero, rect.anchoredPosition);
