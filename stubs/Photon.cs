@@ -187,7 +187,7 @@ namespace Photon.Pun
         {
             var created = Server.Use(s =>
             {
-                if (s.Rooms.Any(r => r.Name == roomName))
+                if (s.Room(roomName) != null)
                     return false;
                 s.Rooms.Add(new RoomState { Name = roomName, MaxPlayers = roomOptions.MaxPlayers, Actors = { LocalPlayer.ActorNumber } });
                 return true;
