@@ -31,8 +31,10 @@ public static class GameServer
             },
             Permission = PlayFab.ClientModels.UserDataPermission.Public
         };
-        // Success and error results are both ignored, so a failed save is neither retried nor
-        // reported.
-        PlayFab.PlayFabClientAPI.UpdateUserData(upDateRequest, (result) => { }, (error) => { });
+        // A failed save is reported, not retried.
+        PlayFab.PlayFabClientAPI.UpdateUserData(upDateRequest, (result) => { }, (error) =>
+        {
+            UnityEngine.Debug.LogError("Error on set user data : " + error.GenerateErrorReport());
+        });
     }
 }

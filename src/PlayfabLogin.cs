@@ -97,7 +97,6 @@ public class PlayfabLogin : MonoBehaviour
         });
 
         PlayerPrefs.SetString("Name", GameServer.PlayerName);
-        PlayerPrefs.SetString("Password", GameServer.PlayerPassword);
     }
 
     public void Logout()
@@ -186,7 +185,7 @@ public class PlayfabLogin : MonoBehaviour
         {
             var errors = error.GenerateErrorReport().Split('\n');
             var result = "";
-            for (int i = 1; i < errors.Length; ++i)
+            for (int i = errors.Length == 1 ? 0 : 1; i < errors.Length; ++i)
                 result += errors[i] + (i != errors.Length - 1 ? "\n" : "");
             LoginManager.instance.UpdateWaitingPopupContent(result);
             LoginManager.instance.HideWaitingPopup(2.0f);
@@ -227,7 +226,7 @@ public class PlayfabLogin : MonoBehaviour
                 !result.Data.ContainsKey(PlayerProfile.PLAYER_LOSE) ||
                 !result.Data.ContainsKey(PlayerProfile.PLAYER_COUNTRY))
             {
-                LoginManager.instance.TotalMembers--;
+                SkipMember(id);
                 return;
             }
 
@@ -273,7 +272,20 @@ public class PlayfabLogin : MonoBehaviour
         }, (error) =>
         {
             Debug.LogError("Error on get user data : " + error.GenerateErrorReport());
+            if (id != GameServer.MyPlayfabID)
+                SkipMember(id);
         });
+    }
+
+    // A member whose data can't be read stops counting, so the lobby opens once the rest have loaded.
+    void SkipMember(string id)
+    {
+        LoginManager.instance.TotalMembers--;
+        if (id != GameServer.MyPlayfabID && PlayersInfo.Count == LoginManager.instance.TotalMembers - 1)
+        {
+            ChatManager.instance.Login();
+            PhotonLogin.instance.UpdateLobbyPanel();
+        }
     }
 
     public string[] GetPlayerIds() { return PlayersInfo.Keys.ToArray(); }
@@ -423,7 +435,6 @@ public class PlayfabLogin : MonoBehaviour
         CountryOverviewList = new Dictionary<string, CountryOverview>();
         FilteredPlayers = new Dictionary<string, FilterPlayerEntry>();
         LoginPlayerName.text = PlayerPrefs.GetString("Name", "");
-        LoginPassword.text = PlayerPrefs.GetString("Password", "");
     }
 
     private void OnEnable()

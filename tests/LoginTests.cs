@@ -95,11 +95,16 @@ public class LoginTests : GameTest
         Register("alice", "DE");
         Register("bob", "KR");
         Register("carol", "KR");
+        Register("dave", "FR");
         Online("bob");
         LogIn("alice", "wrong1");
         Assert.Equal("Login Failed", Text("Canvas/WaitingPopup/WaitingContent"));
 
-        LogIn("alice");
+        // dave's data can't be read once the members are listed: the lobby opens without him.
+        Runner.Run(LogInCommands("alice").SkipLast(1).ToArray());
+        Until(() => PlayfabLogin.instance.Authenticated);
+        Server.Use(s => s.Accounts.RemoveAll(a => a.Name == "dave"));
+        Runner.Run("wait 1");
         Assert.Equal("alice 0 0", Text("Lobby/MyName") + " " + Text("Lobby/MyWin") + " " + Text("Lobby/MyLose"));
         Assert.Equal("DE", Find("Lobby/MyCountry").GetComponent<Image>().sprite.name);
         Assert.Equal("KR 1 2", Find("Lobby/Overviews/#0/Flag").GetComponent<Image>().sprite.name + " " + Text("Lobby/Overviews/#0/Online") + " " + Text("Lobby/Overviews/#0/Members"));
@@ -112,7 +117,8 @@ public class LoginTests : GameTest
 
         Restart();
         Assert.Equal("alice", Find("Canvas/Login/LoginPlayerName").GetComponent<InputField>().text);
-        Assert.Equal("secret1", Find("Canvas/Login/LoginPassword").GetComponent<InputField>().text);
+        Assert.Equal("", Find("Canvas/Login/LoginPassword").GetComponent<InputField>().text);
+        Assert.DoesNotContain("secret1", System.IO.File.ReadAllText("playerprefs.json"));
     }
 
     [Fact]
