@@ -106,7 +106,7 @@ public class GameManager : MonoBehaviourPunCallbacks
         StopCoroutine("Routine_AnimateUpdateSlider");
         // The slider shows red's share, e.g. red 3 and blue 1 gives 0.75. If red + blue is 0, the
         // result is NaN.
-        StartCoroutine(Routine_AnimateUpdateSlider(red / (red + blue)));
+        StartCoroutine("Routine_AnimateUpdateSlider", red / (red + blue));
     }
 
     /// <summary>

@@ -34,12 +34,12 @@ public class Piece : MonoBehaviour
     {
         var tempPosition = Position + delta;
 
-        if (tempPosition.x < 0.0f || tempPosition.x > 7.0f)
+        if (tempPosition.x < 0.0f || tempPosition.x > 6.0f)
         {
             return false;
         }
 
-        if (tempPosition.y < 0.0f || tempPosition.y > 7.0f)
+        if (tempPosition.y < 0.0f || tempPosition.y > 6.0f)
         {
             return false;
         }

@@ -250,9 +250,17 @@ public class MonoBehaviour : Behaviour
         return c;
     }
 
+    public Coroutine StartCoroutine(string methodName, object value)
+    {
+        var c = StartCoroutine((IEnumerator)Engine.Find(GetType(), methodName).Invoke(this, new[] { value }));
+        c.Name = methodName;
+        return c;
+    }
+
+    //* As in Unity, only the coroutines started by name stop by name.
     public void StopCoroutine(string methodName)
     {
-        Engine.routines.RemoveAll(c => c.Owner == this && c.Routine.GetType().Name.StartsWith("<" + methodName + ">"));
+        Engine.routines.RemoveAll(c => c.Owner == this && c.Name == methodName);
     }
 
     public static void print(object message)
@@ -273,6 +281,7 @@ public class Coroutine
 {
     internal MonoBehaviour Owner;
     internal IEnumerator Routine;
+    internal string Name;
     internal float Until;
     internal int Frame;
 }

@@ -103,6 +103,12 @@ public class BoardTests : GameTest
         // A move received from the other player counts where it ends, as on the sender's board.
         Play(() => board.MovePieceRPC(2, "MoveDown", PieceType.Red), (Blue(0), 3, 3), (Red(0), 2, 3), (Red(1), 4, 3), (Red(2), 3, 2));
         Assert.Equal(PieceState.Alive, Blue(0).State);
+
+        // A new balance stops the slider's running animation rather than adding to it.
+        game.UpdateBalanceSlider(3, 1);
+        game.UpdateBalanceSlider(1, 1);
+        Runner.Run("wait 2");
+        Assert.Equal(0.5f, game.GameBalanceSlider.fillAmount, 0.01f);
     }
 
     [Fact]
