@@ -72,12 +72,12 @@ public class PlayfabLogin : MonoBehaviour
                 GameServer.MyPlayfabID = result.PlayFabId;
 
                 GetUserData(GameServer.MyPlayfabID, MyName,MyWin,MyLose,MyCountry);
-                var request2 = new GetPhotonAuthenticationTokenRequest()
+                var tokenRequest = new GetPhotonAuthenticationTokenRequest()
                 {
                     PhotonApplicationId = PhotonNetwork.PhotonServerSettings.AppSettings.AppIdRealtime
                 };
 
-                PlayFabClientAPI.GetPhotonAuthenticationToken(request2, (obj) =>
+                PlayFabClientAPI.GetPhotonAuthenticationToken(tokenRequest, (obj) =>
                 {
                     MyPhotonToken = obj.PhotonCustomAuthenticationToken;
                     PhotonLogin.instance.Login(GameServer.PlayerName);
@@ -90,7 +90,7 @@ public class PlayfabLogin : MonoBehaviour
                     LoginManager.instance.UpdateWaitingPopupContent("Authentication Error");
                     LoginManager.instance.HideWaitingPopup(1.5f);
                 });
-        }, (eroor) => {
+        }, (error) => {
                 Connected = false;
                 LoginManager.instance.UpdateWaitingPopupContent("Login Failed");
                 LoginManager.instance.HideWaitingPopup(1.5f);
