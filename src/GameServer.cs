@@ -20,7 +20,7 @@ public static class GameServer
     {
         // Public permission lets other players read these fields. Every value is stored as a
         // string.
-        PlayFab.ClientModels.UpdateUserDataRequest upDateRequest = new PlayFab.ClientModels.UpdateUserDataRequest
+        PlayFab.ClientModels.UpdateUserDataRequest updateRequest = new PlayFab.ClientModels.UpdateUserDataRequest
         {
             Data = new Dictionary<string, string>
             {
@@ -32,7 +32,7 @@ public static class GameServer
             Permission = PlayFab.ClientModels.UserDataPermission.Public
         };
         // A failed save is reported, not retried.
-        PlayFab.PlayFabClientAPI.UpdateUserData(upDateRequest, (result) => { }, (error) =>
+        PlayFab.PlayFabClientAPI.UpdateUserData(updateRequest, (result) => { }, (error) =>
         {
             UnityEngine.Debug.LogError("Error on set user data : " + error.GenerateErrorReport());
         });
