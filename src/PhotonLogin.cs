@@ -228,7 +228,7 @@ public class PhotonLogin : MonoBehaviourPunCallbacks
         }
     }
 
-    public override void OnPlayerLeftRoom(Player newPlayer)
+    public override void OnPlayerLeftRoom(Player otherPlayer)
     {
         if (PhotonNetwork.InRoom)
         {
