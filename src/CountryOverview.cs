@@ -22,7 +22,7 @@ public class CountryOverview : MonoBehaviour
     }
 
     public int nOnlineNumber;
-    private string nCountryCode;
+    private string CountryCode;
 
     public Image Country;
     public TextMeshProUGUI OnlineNumber;
@@ -30,7 +30,7 @@ public class CountryOverview : MonoBehaviour
 
     public void UpdateCountryFlag(string code)
     {
-        nCountryCode = code;
+        CountryCode = code;
         Country.sprite = LoginManager.instance.CountryDatabase.GetCountrySprite(code);
     }
 
@@ -75,6 +75,6 @@ public class CountryOverview : MonoBehaviour
     public void ViewCountryPlayers()
     {
         // Throws unless something has subscribed to OnClick.
-        OnClick(nCountryCode);
+        OnClick(CountryCode);
     }
 }
