@@ -98,7 +98,7 @@ public class PieceManager : MonoBehaviourPunCallbacks
                 {
                     // Clearing the cell right away means a captured piece no longer counts as a
                     // neighbour for pieces checked after it in this pass.
-                    updatedBoard[(int)piece.Position.x, (int)piece.Position.y] = 0;
+                    updatedBoard[xPiece, yPiece] = 0;
                     piece.State = PieceState.Dead;
                     piece.DeletePiece();
                 }
@@ -132,17 +132,17 @@ public class PieceManager : MonoBehaviourPunCallbacks
 
     void DebugTest()
     {
-        string tt = "{";
+        string board = "{";
         for(int x = 0; x< 7; ++x)
         {
             for(int y = 0; y < 7; ++y)
             {
-                tt += GameBoard[x, y] + ", ";
+                board += GameBoard[x, y] + ", ";
             }
-            tt += "\n";
+            board += "\n";
         }
-        tt += "}";
-        print(tt);
+        board += "}";
+        print(board);
     }
 
     void Start()
